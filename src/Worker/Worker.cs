@@ -316,7 +316,7 @@ namespace Talnonex.WorkerLibrary
                 }
             }
 
-            result.Select("ParentID is null");
+            AddNodesLevel(result.Select("ParentID is null"), 0, result);
 
             return result;
         }
@@ -452,7 +452,7 @@ namespace Talnonex.WorkerLibrary
                 newRow["Status"] = logItem.Status;
                 newRow["imageIndex"] = AMUtils.GetImageIndex((ItemTypes)logItem.ItemType, (Status)logItem.Status);
                 result.Rows.Add(newRow);
-                ptr = (IntPtr)((int)ptr + Marshal.SizeOf(logItem));
+                ptr = (IntPtr)((long)ptr + Marshal.SizeOf(logItem));
             }
         }
 
@@ -475,7 +475,7 @@ namespace Talnonex.WorkerLibrary
             Int32 i = 0;
             foreach (ConvertItem Item in MyArray)
             {
-                IntPtr itemPower = new IntPtr(dbray.ToInt32() + i);
+                IntPtr itemPower = new IntPtr(dbray.ToInt64() + i);
                 Marshal.StructureToPtr(Item, itemPower, false);
                 i += sizeInBytes;
             }
