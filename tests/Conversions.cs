@@ -20,7 +20,7 @@ namespace Talnonex.WorkerLibrary.Tests
         public readonly string Folder = Path.Combine(Path.GetTempPath(), "worker-" + Guid.NewGuid());
         public readonly string StorageArea;
         public readonly string ExportFolder;
-        public readonly ImportPluginBase[] Plugins = { new ImportASTM() };
+        public ImportPluginBase[] Plugins = { new ImportASTM() };
         public readonly ImportMarkerBase Marker = new ImportMarkerWrapper();
         public readonly ImportRuleBase Rule = new ImportRuleBase();
         public readonly Export Export = new Export();

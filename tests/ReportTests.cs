@@ -41,6 +41,28 @@ namespace Talnonex.WorkerLibrary.Tests
         }
 
         [Fact]
+        public void ModelsTableCountsTheOkSizesOfEachPiece()
+        {
+            using Conversions c = new Conversions();
+            c.Import(c.Write("shirt.dxf", Conversions.Dxf("FRONT")));
+            DataTable result = c.Run();
+            object pieceID = Conversions.Rows(result, ItemTypes.ItemTypes_PieceInfo)[0]["ID"];
+            // the stand-in logs no sizes: the piece's sizes as an engine logs them, two converted and one failed
+            foreach (Status status in new[] { Status.Status_OK, Status.Status_Error, Status.Status_OK })
+            {
+                DataRow size = result.Rows.Add();
+                size["ItemType"] = (short)ReportNodesTypeDef.ntPieceSize;
+                size["ParentID"] = pieceID;
+                size["Status"] = (short)status;
+            }
+
+            DataTable models = Report.GetReportTables(result)[0];
+
+            Assert.Equal(new[] { "", "", "3", "3" }, Column(models, Resource.AllSizes));
+            Assert.Equal(new[] { "", "", "2", "2" }, Column(models, Resource.OkSizes));
+        }
+
+        [Fact]
         public void ExportReportHasATableForEachExportType()
         {
             using Conversions c = new Conversions();

@@ -2,6 +2,7 @@ using System.Data;
 using System.IO;
 using System.Linq;
 using Talnonex.AccuMarkUtils;
+using Talnonex.ConversionInterfaces;
 using Talnonex.ConversionUtility.DataTypes;
 using Talnonex.Properties;
 using Xunit;
@@ -34,6 +35,26 @@ namespace Talnonex.WorkerLibrary.Tests
             DataRow[] markers = Conversions.Rows(result, ItemTypes.ItemTypes_MarkerInfo);
             Assert.Equal(new[] { "front", "back" }, Messages(markers));
             Assert.All(markers, marker => Assert.Equal(2, marker["Level"]));
+        }
+
+        [Fact]
+        public void MarkerThatThrowsKeepsTheLogsOfTheFilesBeforeIt()
+        {
+            using Conversions c = new Conversions();
+            c.Import(c.Write("shirt.dxf", Conversions.Dxf("FRONT")));
+            DataRow front = c.Import(c.Write("front.mrk", "marker 1"));
+            DataRow back = c.Import(c.Write("back.mrk", "marker 2"));
+            // the storage area holds a folder where the item would go
+            Directory.CreateDirectory(Path.Combine(c.StorageArea, "back"));
+
+            DataTable result = c.Run();
+
+            Assert.Equal(Resource.SuccessStatus, front["Status"]);
+            Assert.Equal(Resource.ErrorStatus, back["Status"]);
+            Assert.Equal(new[] { "FRONT" }, Messages(Conversions.Rows(result, ItemTypes.ItemTypes_PieceInfo)));
+            Assert.Equal(new[] { "front" }, Messages(Conversions.Rows(result, ItemTypes.ItemTypes_MarkerInfo)));
+            Assert.Equal(new[] { front["fullPath"], back["fullPath"] },
+                         Messages(Conversions.Rows(result, ItemTypes.ItemTypes_ImportResult)).Skip(1));
         }
 
         [Fact]
@@ -207,6 +228,22 @@ namespace Talnonex.WorkerLibrary.Tests
             Assert.Equal(new[] { Resource.ConversionGrouped, "engine failed" },
                          Messages(Conversions.Rows(result, ItemTypes.ItemTypes_ConversionError)));
             Assert.Equal(first["fullPath"], Assert.Single(Conversions.Rows(result, ItemTypes.ItemTypes_ImportResult))["message"]);
+        }
+
+        [Fact]
+        public void PluginThatThrowsKeepsTheLogsOfThePluginsBeforeIt()
+        {
+            using Conversions c = new Conversions();
+            c.Plugins = new ImportPluginBase[] { new ImportASTM(), new FailingPlugin() };
+            DataRow shirt = c.Import(c.Write("shirt.dxf", Conversions.Dxf("FRONT")));
+            DataRow broken = c.Import(c.Write("a.brk", "a"));
+
+            DataTable result = c.Run();
+
+            Assert.Equal(Resource.SuccessStatus, shirt["Status"]);
+            Assert.Equal(Resource.ErrorStatus, broken["Status"]);
+            Assert.Equal(2, result.Select("ParentID is null").Length);
+            Assert.Equal(new[] { "FRONT" }, Messages(Conversions.Rows(result, ItemTypes.ItemTypes_PieceInfo)));
         }
     }
 }

@@ -1026,7 +1026,7 @@ namespace Talnonex.WorkerLibrary
             nAllSizesCount = arrRows.GetLength(0);
             foreach (DataRow drNot in arrRows)
             {
-                if (Convert.ToInt16(drNot["Status"]) != (short) FileProcessingStatusDef.fpsOKStatus)
+                if (Convert.ToInt16(drNot["Status"]) == (short) FileProcessingStatusDef.fpsOKStatus)
                 {
                     nOkSizesCount++;
                 }

@@ -116,7 +116,6 @@ namespace Talnonex.WorkerLibrary
                                 // Added for debugging purpose
                                 System.Console.Write(e.Message);
 
-                                result = DataTypes.CreateResultTable();
                                 LogReport REPORT = GetErrorLog(Convert.ToString(processRowsOfType[i]["importDllCombo"]),
                                                                Convert.ToString(processRowsOfType[i]["fullPath"]),
                                                                e.Message, false);
@@ -211,7 +210,6 @@ namespace Talnonex.WorkerLibrary
                             // Added for debugging purpose
                             System.Console.Write(e.Message);
 
-                            result = DataTypes.CreateResultTable();
                             LogReport REPORT = GetErrorLog(Convert.ToString(processRowsOfType[0]["importDllCombo"]),
                                                            Convert.ToString(processRowsOfType[0]["fullPath"]),
                                                            e.Message, true);
