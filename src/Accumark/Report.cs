@@ -64,7 +64,7 @@ namespace Talnonex.WorkerLibrary
                     if (dataColumn.ColumnName == "ItemType")
                     {
                         drReportCVS[dataColumn.ColumnName] =
-                            AMUtils.GetItemTypeName((Int16)System.Convert.ToInt16(drReport[dataColumn.ColumnName]));
+                            AMUtils.GetItemTypeName(System.Convert.ToInt16(drReport[dataColumn.ColumnName]));
                     }
                     else
                     {

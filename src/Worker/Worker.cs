@@ -32,7 +32,7 @@ namespace Talnonex.WorkerLibrary
             if (ProgressIndicator != null)
             {
                 // report the file name and the running count of processed files
-                ProgressIndicator(fileName, (int)filesCounter++);
+                ProgressIndicator(fileName, filesCounter++);
             }
         }
 
@@ -104,7 +104,7 @@ namespace Talnonex.WorkerLibrary
                                 IndicateConversionProgress(fileNameParameter, i);
 
                                 _NET_LogReport results = markerPlugin.ImportMarkerFile(fileNameParameter,
-                                                                                       (int) Convert.ToInt16(processRowsOfType[i]["importType"]),
+                                                                                       Convert.ToInt16(processRowsOfType[i]["importType"]),
                                                                                        fileDirectoryParameter,
                                                                                        storageArea.SD, storageArea.SA);
 
@@ -121,7 +121,7 @@ namespace Talnonex.WorkerLibrary
                                                                e.Message, false);
 
                                 // need to flush the LogItem object now, otherwise the underlying logtext will not be correctly populated by the time the worker thread completes
-                                ((LogItem)REPORT).Refresh();
+                                REPORT.Refresh();
 
                                 _NETLogReport REPORT2 = new _NETLogReport(REPORT);
 
@@ -167,7 +167,7 @@ namespace Talnonex.WorkerLibrary
                         }
 
                         // need to flush the LogItem object now, otherwise the underlying logtext will not be correctly populated by the time the worker thread completes
-                        ((LogItem)REPORT).Refresh();
+                        REPORT.Refresh();
 
                         _NETLogReport REPORT2 = new _NETLogReport(REPORT);
 
@@ -191,7 +191,7 @@ namespace Talnonex.WorkerLibrary
                                 convertItems[i].filename = Convert.ToString(processRowsOfType[i]["fullPath"]);
                                 convertItems[i].destination = Conversion.ConvertSQLPath(Convert.ToString(processRowsOfType[i]["Destination"]));
                                 convertItems[i].notchTable = Convert.ToString(processRowsOfType[i]["NotchTable"]);
-                                convertItems[i].importType = (Int16) Convert.ToInt16(processRowsOfType[i]["importType"]);
+                                convertItems[i].importType = Convert.ToInt16(processRowsOfType[i]["importType"]);
                             }
                             IntPtr tmpMem = MarshalArray(convertItems);
                             fileList.convertItems = tmpMem;
@@ -215,7 +215,7 @@ namespace Talnonex.WorkerLibrary
                                                            e.Message, true);
 
                             // need to flush the LogItem object now, otherwise the underlying logtext will not be correctly populated by the time the worker thread completes
-                            ((LogItem)REPORT).Refresh();
+                            REPORT.Refresh();
 
                             _NETLogReport REPORT2 = new _NETLogReport(REPORT);
 
@@ -307,7 +307,7 @@ namespace Talnonex.WorkerLibrary
                         System.Console.WriteLine("Counter i: " + filesCounter);
                     }
                     // need to flush the LogItem object now, otherwise the underlying logtext will not be correctly populated by the time the worker thread completes
-                    ((LogItem)REPORT).Refresh();
+                    REPORT.Refresh();
 
                     _NETLogReport REPORT2 = new _NETLogReport(REPORT);
                     GetLogData(REPORT2, result, Convert.ToString(exportFilterTable.Rows[y]["filterText"]), filesCounter, processRowsOfType, false, 0, ConvertDirection.Export);
