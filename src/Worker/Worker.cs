@@ -123,9 +123,7 @@ namespace Talnonex.WorkerLibrary
                                 // need to flush the LogItem object now, otherwise the underlying logtext will not be correctly populated by the time the worker thread completes
                                 REPORT.Refresh();
 
-                                _NETLogReport REPORT2 = new _NETLogReport(REPORT);
-
-                                GetLogData(REPORT2, result, Convert.ToString(importFilterTable.Rows[x]["filterText"]), filesCounter, processRowsOfType, true, i, ConvertDirection.Import);
+                                GetLogData(new _NETLogReport(REPORT), result, Convert.ToString(importFilterTable.Rows[x]["filterText"]), filesCounter, processRowsOfType, true, i, ConvertDirection.Import);
                             }
                             filesCounter++;
                         }
@@ -169,9 +167,7 @@ namespace Talnonex.WorkerLibrary
                         // need to flush the LogItem object now, otherwise the underlying logtext will not be correctly populated by the time the worker thread completes
                         REPORT.Refresh();
 
-                        _NETLogReport REPORT2 = new _NETLogReport(REPORT);
-
-                        GetLogData(REPORT2, result, Convert.ToString(importFilterTable.Rows[x]["filterText"]), filesCounter, processRowsOfType, false, 0, ConvertDirection.Import);
+                        GetLogData(new _NETLogReport(REPORT), result, Convert.ToString(importFilterTable.Rows[x]["filterText"]), filesCounter, processRowsOfType, false, 0, ConvertDirection.Import);
                         filesCounter++;
                     } // ASTM Hook in Plugins
                     else
@@ -193,8 +189,7 @@ namespace Talnonex.WorkerLibrary
                                 convertItems[i].notchTable = Convert.ToString(processRowsOfType[i]["NotchTable"]);
                                 convertItems[i].importType = Convert.ToInt16(processRowsOfType[i]["importType"]);
                             }
-                            IntPtr tmpMem = MarshalArray(convertItems);
-                            fileList.convertItems = tmpMem;
+                            fileList.convertItems = MarshalArray(convertItems);
 
                             // Execute the import routine of the plugin.
                             ImportPluginBase plugin = (ImportPluginBase)importFilterTable.Rows[x]["importDllID"];
@@ -217,9 +212,7 @@ namespace Talnonex.WorkerLibrary
                             // need to flush the LogItem object now, otherwise the underlying logtext will not be correctly populated by the time the worker thread completes
                             REPORT.Refresh();
 
-                            _NETLogReport REPORT2 = new _NETLogReport(REPORT);
-
-                            GetLogData(REPORT2, result, Convert.ToString(importFilterTable.Rows[x]["filterText"]), filesCounter, processRowsOfType, false, 0, ConvertDirection.Import);
+                            GetLogData(new _NETLogReport(REPORT), result, Convert.ToString(importFilterTable.Rows[x]["filterText"]), filesCounter, processRowsOfType, false, 0, ConvertDirection.Import);
                             for (i = 0; i < processRowsOfType.Length; i++)
                                 processRowsOfType[i]["Status"] = Resource.ErrorStatus;
                         }
@@ -309,8 +302,7 @@ namespace Talnonex.WorkerLibrary
                     // need to flush the LogItem object now, otherwise the underlying logtext will not be correctly populated by the time the worker thread completes
                     REPORT.Refresh();
 
-                    _NETLogReport REPORT2 = new _NETLogReport(REPORT);
-                    GetLogData(REPORT2, result, Convert.ToString(exportFilterTable.Rows[y]["filterText"]), filesCounter, processRowsOfType, false, 0, ConvertDirection.Export);
+                    GetLogData(new _NETLogReport(REPORT), result, Convert.ToString(exportFilterTable.Rows[y]["filterText"]), filesCounter, processRowsOfType, false, 0, ConvertDirection.Export);
                 }
             }
 
