@@ -461,15 +461,15 @@ namespace Talnonex.WorkerLibrary
         private static IntPtr MarshalArray(ConvertItem[] MyArray)
         {
             Int32 sizeInBytes = Marshal.SizeOf(MyArray[0]);
-            IntPtr dbray = Marshal.AllocCoTaskMem(MyArray.Length * sizeInBytes);
+            IntPtr arrayPointer = Marshal.AllocCoTaskMem(MyArray.Length * sizeInBytes);
             Int32 i = 0;
             foreach (ConvertItem Item in MyArray)
             {
-                IntPtr itemPower = new IntPtr(dbray.ToInt64() + i);
-                Marshal.StructureToPtr(Item, itemPower, false);
+                IntPtr itemPointer = new IntPtr(arrayPointer.ToInt64() + i);
+                Marshal.StructureToPtr(Item, itemPointer, false);
                 i += sizeInBytes;
             }
-            return dbray;
+            return arrayPointer;
         }
 
         public static LogReport Initialize(ExportOperationTypes operationType)
